@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace LicenseApplication
+{
+    public partial class App : Application
+    {
+    }
+}
