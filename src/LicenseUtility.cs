@@ -48,19 +48,20 @@ namespace LicenseApplication
         /// </summary>
         public static License ActivateLicense(string key)
         {
-            var networkProxySettings = NetworkProxySettings.LoadSettings();
-            var handler = new HttpClientHandler();
-            if (networkProxySettings.Enabled == true)
-            {
-                handler.Proxy = new WebProxy($"{networkProxySettings.Address}:{networkProxySettings.Port}");
-                if (networkProxySettings.UseCredentials == true)
-                {
-                    handler.Proxy.Credentials = new NetworkCredential(networkProxySettings.Username, networkProxySettings.Password);
-                }
-            }
-
             try
             {
+                // A proxy address that is no address fails here and counts as no answer.
+                var networkProxySettings = NetworkProxySettings.LoadSettings();
+                var handler = new HttpClientHandler();
+                if (networkProxySettings.Enabled == true)
+                {
+                    handler.Proxy = new WebProxy($"{networkProxySettings.Address}:{networkProxySettings.Port}");
+                    if (networkProxySettings.UseCredentials == true)
+                    {
+                        handler.Proxy.Credentials = new NetworkCredential(networkProxySettings.Username, networkProxySettings.Password);
+                    }
+                }
+
                 using (var client = new HttpClient(handler))
                 {
                     var response = client.PostAsync(ActivationUrl, new StringContent(CreateLicenseRequest(key))).Result;

@@ -63,6 +63,9 @@ namespace LicenseApplication.Tests
 
             Assert.Equal(LicenseStatus.ServerUnreachable, license.Status);
             Assert.Contains("proxy", LicenseUtility.GetLicenseStatusMessage(license.Status, false));
+
+            new NetworkProxySettings { Enabled = true }.SaveSettings();
+            Assert.Equal(LicenseStatus.ServerUnreachable, LicenseUtility.ActivateLicense(TimebasedKey).Status);
         }
 
         [Fact]
