@@ -74,7 +74,7 @@ namespace LicenseApplication
                     // Each new pass through the selection page starts in online mode.
                     inOfflineMode = false;
 
-                    if (this.Option1RadioButton.IsChecked.Value == true)
+                    if (this.OptionInstallRadioButton.IsChecked.Value == true)
                     {
                         w.CurrentPage.NextPage = this.InstallPelretorTitlePage;
                     }
@@ -86,11 +86,11 @@ namespace LicenseApplication
                     {
                         w.CurrentPage.NextPage = this.InstallPelretorFreeEulaPage;
                     }
-                    else if (this.Option3RadioButton.IsChecked.Value == true)
+                    else if (this.OptionViewRadioButton.IsChecked.Value == true)
                     {
                         w.CurrentPage.NextPage = this.ViewPelretorLicensePage;
                     }
-                    else if (this.Option4RadioButton.IsChecked.Value == true)
+                    else if (this.OptionProxyRadioButton.IsChecked.Value == true)
                     {
                         w.CurrentPage.NextPage = this.ChangeNetworkProxySettingsPage;
                     }
