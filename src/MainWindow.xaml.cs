@@ -39,10 +39,10 @@ namespace LicenseApplication
 
             // A half-scale copy of the icon is shared by all the page headers listed below.
             var logoImageUri = new Uri("pack://application:,,,/sg_icon_128.ico");
-            var logoSmallImage = new BitmapImage(logoImageUri);
+            var logoImage = new BitmapImage(logoImageUri);
             var logoBitmapSource = new TransformedBitmap();
             logoBitmapSource.BeginInit();
-            logoBitmapSource.Source = logoSmallImage;
+            logoBitmapSource.Source = logoImage;
             logoBitmapSource.Transform = new ScaleTransform(0.5, 0.5);
             logoBitmapSource.EndInit();
 
