@@ -259,12 +259,12 @@ namespace LicenseApplication
                         { 
                             var scopes = new string[] { "api://YOUR_EVAL_CLIENT_ID/access_as_user", "email" };
 
-                            var appdata = PublicClientApplicationBuilder.Create("YOUR_EVAL_CLIENT_ID")
+                            var clientApplication = PublicClientApplicationBuilder.Create("YOUR_EVAL_CLIENT_ID")
                                 .WithAuthority(new System.Uri("https://login.microsoftonline.com/common/v2.0"), true).Build();
 
                             // This blocks a worker thread from Task.Run, not the UI thread, so the
                             // busy indicator stays responsive while the sign-in window is open.
-                            var results = appdata.AcquireTokenInteractive(scopes).ExecuteAsync().Result;
+                            var results = clientApplication.AcquireTokenInteractive(scopes).ExecuteAsync().Result;
 
                             using (var client = new System.Net.Http.HttpClient())
                             { 
@@ -354,12 +354,12 @@ namespace LicenseApplication
 
                             var scopes = new string[] { "api://YOUR_FREE_API_ID/access_as_user" };
 
-                            var appdata = PublicClientApplicationBuilder.Create(clientId)
+                            var clientApplication = PublicClientApplicationBuilder.Create(clientId)
                                 .WithAuthority(new System.Uri("https://login.microsoftonline.com/common/v2.0"), true).Build();
 
-                            var accounts = appdata.GetAccountsAsync().Result;
+                            var accounts = clientApplication.GetAccountsAsync().Result;
 
-                            var results = appdata.AcquireTokenInteractive(scopes).ExecuteAsync().Result;
+                            var results = clientApplication.AcquireTokenInteractive(scopes).ExecuteAsync().Result;
 
                             using (var client = new System.Net.Http.HttpClient())
                             {
