@@ -232,10 +232,10 @@ namespace LicenseApplication
 
                     // The agreement is reloaded from the embedded resource each time the page is
                     // shown. The checkbox is reset, so acceptance must be given again.
-                    using (var Reader = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LicenseApplication.PelretorTitleEvaluation_20191030.rtf"))
+                    using (var agreementStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LicenseApplication.PelretorTitleEvaluation_20191030.rtf"))
                     {
                         var textRange = new TextRange(this.InstallPelretorEvalEulaRichTextBox.Document.ContentStart, this.InstallPelretorEvalEulaRichTextBox.Document.ContentEnd);
-                        textRange.Load(Reader, DataFormats.Rtf);
+                        textRange.Load(agreementStream, DataFormats.Rtf);
                     }
                 }
                 else if (w.CurrentPage.Name == "InstallPelretorEvalPage")
@@ -325,10 +325,10 @@ namespace LicenseApplication
                     this.InstallPelretorFreeEulaPage.CanSelectNextPage = false;
                     this.InstallPelretorFreeEulaCheckBox.IsChecked = false;
 
-                    using (var Reader = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LicenseApplication.PelretorFree_20191010.rtf"))
+                    using (var agreementStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("LicenseApplication.PelretorFree_20191010.rtf"))
                     {
                         var textRange = new TextRange(this.InstallPelretorFreeEulaRichTextBox.Document.ContentStart, this.InstallPelretorFreeEulaRichTextBox.Document.ContentEnd);
-                        textRange.Load(Reader, DataFormats.Rtf);
+                        textRange.Load(agreementStream, DataFormats.Rtf);
                     }
                 }
                 else if (w.CurrentPage.Name == "InstallPelretorFreePage")
